@@ -18,9 +18,10 @@ class Program
 
     private static bool ReadFile(string file)
     {
+        StreamReader reader = null;
         try
         {
-            StreamReader reader = new StreamReader(file);
+            reader = new StreamReader(file);
 
             String s;
             s = reader.ReadLine();
@@ -106,6 +107,10 @@ class Program
             Console.WriteLine(e.Message);
             return false;
         }
+        finally
+        {
+            reader?.Close();
+        }
         return true;
     }
 
@@ -184,6 +189,11 @@ class Program
                     }
                 }
             }
+        }
+        // Every cell is drawn, so the loaded images can be released before the output is written.
+        foreach (Bitmap loaded in images.Values)
+        {
+            loaded.Dispose();
         }
         try
         {
