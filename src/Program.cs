@@ -135,12 +135,12 @@ class Program
             {
                 // Every pixel starts fully transparent, so blank, short or unknown cells stay
                 // see-through.
-                image.SetPixel(x, y, System.Drawing.Color.FromArgb(0, 0, 0, 0));
+                image.SetPixel(x, y, Color.FromArgb(0, 0, 0, 0));
             }
         }
         // The mask is fully opaque, so only opaque pixels of the given RGB match; a partly
         // transparent pixel with the same RGB is kept.
-        System.Drawing.Color mask = System.Drawing.Color.FromArgb(255, (trans & 0xFF0000) >> 16, (trans & 0xFF00) >> 8, (trans & 0xFF));
+        Color mask = Color.FromArgb(255, (trans & 0xFF0000) >> 16, (trans & 0xFF00) >> 8, (trans & 0xFF));
         for (int i = 0; i < tile.Count; ++i)
         {
             string row = tile[i];
@@ -170,19 +170,19 @@ class Program
                 {
                     for (int x = 0; x < width; ++x)
                     {
-                        System.Drawing.Color pixel;
+                        Color pixel;
                         // A source smaller than the cell is padded with transparent pixels.
                         // Anything beyond the cell size is cropped.
                         if (y >= src.Height || x >= src.Width)
                         {
-                            pixel = System.Drawing.Color.FromArgb(0, 0, 0, 0);
+                            pixel = Color.FromArgb(0, 0, 0, 0);
                         }
                         else
                         {
                             pixel = src.GetPixel(x, y);
                             if(trans != -1 && pixel == mask)
                             {
-                                pixel = System.Drawing.Color.FromArgb(0, 0, 0, 0);
+                                pixel = Color.FromArgb(0, 0, 0, 0);
                             }
                         }
                         image.SetPixel(j * width + x, i * height + y, pixel);
