@@ -13,7 +13,7 @@ class Program
     private static int maxl = 0;
     private static string target = "";
     private static Dictionary<string, Bitmap> images = new Dictionary<string, Bitmap>();
-    private static List<string> tile = new List<string>();
+    private static List<string> rows = new List<string>();
     private static int trans = -1;
 
     private static bool ReadFile(string file)
@@ -83,15 +83,15 @@ class Program
                 {
                     maxl = s.Length;
                 }
-                tile.Add(s);
+                rows.Add(s);
             }
             // Only trailing empty lines are dropped so they add no rows. Empty lines inside the
             // grid stay as blank rows.
-            while(tile.Count > 0 && tile[tile.Count - 1].Length == 0)
+            while(rows.Count > 0 && rows[rows.Count - 1].Length == 0)
             {
-                tile.RemoveAt(tile.Count - 1);
+                rows.RemoveAt(rows.Count - 1);
             }
-            if(maxl == 0 || tile.Count == 0)
+            if(maxl == 0 || rows.Count == 0)
             {
                 Console.WriteLine("map data not found");
                 return false;
@@ -128,8 +128,8 @@ class Program
         Console.WriteLine("Width={0} Height={1} Outfile={2} Transcolor={3:x}", width, height, target, trans);
         // The canvas is one cell per character of the longest row by one cell per row. For
         // example, 16x16 cells, a longest row of 20 characters and 10 rows give 320x160.
-        Bitmap image = new Bitmap(width * maxl, height * tile.Count, PixelFormat.Format32bppArgb);
-        for(int y = 0; y < height * tile.Count; ++y)
+        Bitmap image = new Bitmap(width * maxl, height * rows.Count, PixelFormat.Format32bppArgb);
+        for(int y = 0; y < height * rows.Count; ++y)
         {
             for(int x = 0; x < width * maxl; ++x)
             {
@@ -141,9 +141,9 @@ class Program
         // The mask is fully opaque, so only opaque pixels of the given RGB match; a partly
         // transparent pixel with the same RGB is kept.
         Color mask = Color.FromArgb(255, (trans & 0xFF0000) >> 16, (trans & 0xFF00) >> 8, (trans & 0xFF));
-        for (int i = 0; i < tile.Count; ++i)
+        for (int i = 0; i < rows.Count; ++i)
         {
-            string row = tile[i];
+            string row = rows[i];
             for(int j = 0; j < maxl; ++j)
             {
                 if(row.Length <= j)
